@@ -9,6 +9,8 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.SceneManagement;
 
+[assembly: MelonInfo(typeof(SuperFlat.mainclass), "SuperFlat", "1.0.0", "SuperFlat developers")]
+
 namespace SuperFlat
 {
     public class mainclass : MelonMod
@@ -391,6 +393,8 @@ namespace SuperFlat
             if (!fixeddd && Time.unscaledTime - sceneseenatt > 2f)
             {
                 fixeddd = true;
+                // Look yaw is taken again from the recentred heading, or the next look would undo it.
+                gotyawww = false;
                 try
                 {
                     instance.AutoPosition();
