@@ -79,7 +79,7 @@ namespace SuperFlat.Example
 
         /// <summary>
         /// Runs a command line: "N [names…] [look=dx,dy] [scroll=y] [unfocused]" runs N frames with
-        /// those keys or mouse buttons held. Returns the state after the last frame, or null for a
+        /// those keys or mouse buttons held, and "reload" loads the preferences file again. Returns the state after the last frame, or null for a
         /// blank line or a comment.
         /// </summary>
         public string Run(string line)
@@ -88,6 +88,11 @@ namespace SuperFlat.Example
             if (words.Length == 0)
             {
                 return null;
+            }
+            if (words[0] == "reload")
+            {
+                Reload();
+                return "preferences loaded";
             }
             int frames = int.Parse(words[0], CultureInfo.InvariantCulture);
             List<ButtonControl> held = new List<ButtonControl>();
@@ -119,6 +124,13 @@ namespace SuperFlat.Example
                 Frame(held, look, scroll, focused);
             }
             return Report();
+        }
+
+        /// <summary>What MelonLoader does when the preferences file changes.</summary>
+        public void Reload()
+        {
+            MelonPreferences.Load();
+            Mod.OnPreferencesLoaded();
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);

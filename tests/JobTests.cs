@@ -2,9 +2,13 @@
 // the patched game queries. The mod keeps its state in statics and time only runs forward, so the tests
 // share one host, run one at a time, and each begins by bringing about the state it needs.
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Il2Cpp;
 using SuperFlat.Example;
+using Tomlet;
+using Tomlet.Models;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -15,7 +19,9 @@ namespace SuperFlat.Tests
 {
     public class JobTests
     {
+        private const string SettingsFile = "UserData/MelonPreferences.cfg";
         private static readonly Host host;
+        private static readonly string defaults;
 
         /// <summary>Runs before the first test: a static constructor is not deferred to a first use.</summary>
         static JobTests()
@@ -23,6 +29,36 @@ namespace SuperFlat.Tests
             Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("superflat").FullName);
             host = new Host();
             host.Run("600"); // past the launch screen and the recentre
+            defaults = File.ReadAllText(SettingsFile);
+        }
+
+        /// <summary>Writes the settings file with those "key = value" lines in place of the defaults, and reloads it.</summary>
+        private static void Settings(params string[] lines)
+        {
+            string text = defaults;
+            foreach (string line in lines)
+            {
+                text = Regex.Replace(text, $"^{line.Split(' ')[0]} = .*$", line, RegexOptions.Multiline);
+            }
+            File.WriteAllText(SettingsFile, text);
+            Assert.Equal("preferences loaded", host.Run("reload"));
+        }
+
+        /// <summary>Starts the example as its own process in that folder, with that input.</summary>
+        private static string Example(string folder, string input)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Example.dll")}\"")
+            {
+                WorkingDirectory = folder,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using Process process = Process.Start(start);
+            process.StandardInput.Write(input);
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
         }
 
         private static Transform Hmd => host.Rig.UnityXRHmdTransform;
@@ -40,6 +76,43 @@ namespace SuperFlat.Tests
                 host.Run("1 LeftShift");
             }
             host.Run("60");
+        }
+
+        [Fact]
+        public void J1_FirstStartWritesEverySettingAndEditsApplyAtTheNextStart()
+        {
+            string folder = Directory.CreateTempSubdirectory("superflat").FullName;
+            string file = Path.Combine(folder, SettingsFile);
+            Example(folder, "");
+            TomlTable table = new TomlParser().Parse(File.ReadAllText(file)).GetSubTable("SuperFlat");
+            Assert.Equal(23, table.Keys.Count);
+            Assert.Equal("W", table.GetString("go_forward"));
+            Assert.Equal("key to move forward", table.GetValue("go_forward").Comments.PrecedingComment);
+            Assert.Equal(0.1f, table.GetFloat("sensetitivy_look"));
+            Assert.True(table.GetBoolean("is_mouse_lock"));
+            File.WriteAllText(file, File.ReadAllText(file).Replace("go_forward = \"W\"", "go_forward = \"I\"").Replace("go_speed = 2.5", "go_speed = 5"));
+            Assert.Contains("rig (0.00, 0.00, 5.00)", Example(folder, "60 I"));
+        }
+
+        [Fact]
+        public void J2_KeyNamesIgnoreCaseAndUnknownNamesAreUnbound()
+        {
+            Settle();
+            try
+            {
+                Settings("go_forward = \"w\"", "crouch = \"leftctrl\"", "go_back = \"None\"", "go_left = \"\"", "go_right = \"Nonsense\"",
+                    "theright_trigger = \"Mouse5\"", "theleft_trigger = \"Mouse4\"");
+                Vector3 start = host.Rig.transform.position;
+                host.Run("60 W S A D LeftCtrl Mouse0 Mouse1 Mouse2 Mouse3 Mouse4");
+                Near(start + host.Rig.transform.forward * 2.5f, host.Rig.transform.position);
+                Assert.Equal(0.8f, Hmd.localPosition.y, 3);
+                Assert.True(host.Left.Trigger.Press);
+                Assert.False(host.Right.Trigger.Press);
+            }
+            finally
+            {
+                Settings();
+            }
         }
 
         [Fact]
@@ -168,6 +241,34 @@ namespace SuperFlat.Tests
             Assert.Equal(new AxisReading(false, false, true, 0f), host.Right.Trigger);
             host.Run("1 Mouse0");
             Assert.Equal(new AxisReading(true, true, false, 1f), host.Left.Trigger);
+        }
+
+        [Fact]
+        public void J9_SharedTriggerKeyFollowsWhatTheHandsHold()
+        {
+            Settle();
+            try
+            {
+                Settings("theleft_trigger = \"Mouse1\"");
+                host.Run("1 Mouse1");
+                Assert.Equal((true, false), (host.Right.Trigger.Press, host.Left.Trigger.Press));
+                host.Run("8");
+                Assert.Equal((true, false), (host.Right.Raw != Vector3.zero, host.Left.Raw != Vector3.zero));
+                host.Run("60 Q");
+                host.Run("1 Mouse1");
+                Assert.Equal((false, true), (host.Right.Trigger.Press, host.Left.Trigger.Press));
+                host.Run("8");
+                Assert.Equal(Vector3.zero, host.Right.Raw);
+                host.Run("1 E");
+                host.Run("1 Mouse1");
+                Assert.Equal((true, true), (host.Right.Trigger.Press, host.Left.Trigger.Press));
+                host.Run("1 Q");
+                host.Run("1 E");
+            }
+            finally
+            {
+                Settings();
+            }
         }
 
         [Fact]
