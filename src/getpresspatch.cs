@@ -4,7 +4,7 @@ using Il2Cpp;
 namespace SuperFlat
 {
     [HarmonyPatch(typeof(ActionInputSystem), "GetPress")]
-    public static class rpessittt
+    public static class getpresspatch
     {
         /// <summary>
         /// Only the held query is faked. A real key state is never turned off; the result is only
