@@ -15,147 +15,147 @@ namespace SuperFlat
 {
     public class mainclass : MelonMod
     {
-        private static float heighttt = 1.7f;
+        private static float headheight = 1.7f;
 
-        private static float nexttimeidk;
+        private static float nextfakeheadsetat;
 
-        private static float yawww;
+        private static float yaw;
 
-        private static float pitchhh;
+        private static float pitch;
 
-        private static bool gotyawww;
+        private static bool gotyaw;
 
         private static float punchleftat = -10f;
 
         private static float punchrightat = -10f;
 
-        private static Quaternion lastheadrott = Quaternion.identity;
+        private static Quaternion lastheadrot = Quaternion.identity;
 
-        private static string lastscenee = "";
+        private static string lastscene = "";
 
         private static float throwleftat = -10f;
 
         private static float throwrightat = -10f;
 
-        private static readonly float throwwindupp = 0.12f;
+        private static readonly float throwwindup = 0.12f;
 
         private static readonly float throwreleaseat = 0.24f;
 
-        private static readonly float throwvelendd = 0.32f;
+        private static readonly float throwvelend = 0.32f;
 
-        private static readonly float throwtotall = 0.5f;
+        private static readonly float throwtotal = 0.5f;
 
-        private static bool[] throwheldd = new bool[2];
+        private static bool[] throwheld = new bool[2];
 
-        private static int[] throwupframee = new int[2] { -10, -10 };
+        private static int[] throwupframe = new int[2] { -10, -10 };
 
-        private static bool[] gripholdd = new bool[2];
+        private static bool[] griphold = new bool[2];
 
-        private static int[] griponframee = new int[2] { -10, -10 };
+        private static int[] griponframe = new int[2] { -10, -10 };
 
-        private static int[] gripoffframee = new int[2] { -10, -10 };
+        private static int[] gripoffframe = new int[2] { -10, -10 };
 
-        private static bool wasfocusedd = true;
+        private static bool wasfocused = true;
 
-        private static float handdistt = 0.45f;
+        private static float handdist = 0.45f;
 
-        private static float launchseenatidk;
+        private static float launchseenat;
 
-        private static int stagee;
+        private static int launchstage;
 
-        private static readonly Dictionary<string, ButtonControl> bindcachee = new Dictionary<string, ButtonControl>();
+        private static readonly Dictionary<string, ButtonControl> bindcache = new Dictionary<string, ButtonControl>();
 
-        private static float sceneseenatt;
+        private static float sceneseenat;
 
-        private static bool fixeddd;
+        private static bool recentred;
 
-        private static MelonPreferences_Category catt;
+        private static MelonPreferences_Category category;
 
-        private static MelonPreferences_Entry<string> daconfiforwardd;
+        private static MelonPreferences_Entry<string> forwardkey;
 
-        private static MelonPreferences_Entry<string> daconfibackk;
+        private static MelonPreferences_Entry<string> backkey;
 
-        private static MelonPreferences_Entry<string> daconfileftt;
+        private static MelonPreferences_Entry<string> leftkey;
 
-        private static MelonPreferences_Entry<string> daconfirightt;
+        private static MelonPreferences_Entry<string> rightkey;
 
-        private static MelonPreferences_Entry<string> daconficrouchh;
+        private static MelonPreferences_Entry<string> crouchkey;
 
-        private static MelonPreferences_Entry<string> daconfilocktogglee;
+        private static MelonPreferences_Entry<string> locktogglekey;
 
-        private static MelonPreferences_Entry<bool> daconfilockstartt;
+        private static MelonPreferences_Entry<bool> lockonstart;
 
-        private static bool mouselockedd;
+        private static bool mouselocked;
 
-        private static int relockk;
+        private static int relockframes;
 
-        private static MelonPreferences_Entry<string> daconfitriggerr;
+        private static MelonPreferences_Entry<string> righttriggerkey;
 
-        private static MelonPreferences_Entry<string> daconfitriggerleftt;
+        private static MelonPreferences_Entry<string> lefttriggerkey;
 
-        private static MelonPreferences_Entry<string> daconfigripleftt;
+        private static MelonPreferences_Entry<string> gripleftkey;
 
-        private static MelonPreferences_Entry<string> daconfigriprightt;
+        private static MelonPreferences_Entry<string> griprightkey;
 
-        private static MelonPreferences_Entry<string> daconfipunchleftt;
+        private static MelonPreferences_Entry<string> punchleftkey;
 
-        private static MelonPreferences_Entry<string> daconfipunchrightt;
+        private static MelonPreferences_Entry<string> punchrightkey;
 
-        private static MelonPreferences_Entry<string> daconfithrowleftt;
+        private static MelonPreferences_Entry<string> throwleftkey;
 
-        private static MelonPreferences_Entry<string> daconfithrowrightt;
+        private static MelonPreferences_Entry<string> throwrightkey;
 
-        private static MelonPreferences_Entry<string> daconfiputonn;
+        private static MelonPreferences_Entry<string> putonkey;
 
-        private static float putonuntill;
+        private static float putonuntil;
 
-        private static MelonPreferences_Entry<float> daconfispeedd;
+        private static MelonPreferences_Entry<float> walkspeed;
 
-        private static MelonPreferences_Entry<float> daconfisensss;
+        private static MelonPreferences_Entry<float> looksensitivity;
 
-        private static MelonPreferences_Entry<float> daconfithrowspeedd;
+        private static MelonPreferences_Entry<float> throwspeed;
 
-        private static MelonPreferences_Entry<float> daconfihandstartt;
+        private static MelonPreferences_Entry<float> handstart;
 
-        private static MelonPreferences_Entry<float> daconfihandstepp;
+        private static MelonPreferences_Entry<float> handstep;
 
-        private static MelonPreferences_Entry<float> daconfihandminn;
+        private static MelonPreferences_Entry<float> handmin;
 
-        private static MelonPreferences_Entry<float> daconfihandmaxx;
+        private static MelonPreferences_Entry<float> handmax;
 
         public override void OnInitializeMelon()
         {
             // Every entry is created with a default and the file is saved at once, so a missing
             // settings file gets written with all keys for the user to edit.
-            catt = MelonPreferences.CreateCategory("SuperFlat");
-            daconfiforwardd = catt.CreateEntry<string>("go_forward", "W", null, "key to move forward");
-            daconfibackk = catt.CreateEntry<string>("go_back", "S", null, null);
-            daconfileftt = catt.CreateEntry<string>("go_left", "A", null, null);
-            daconfirightt = catt.CreateEntry<string>("go_right", "D", null, null);
-            daconfispeedd = catt.CreateEntry<float>("go_speed", 2.5f, null, null);
-            daconficrouchh = catt.CreateEntry<string>("crouch", "LeftCtrl", null, "key to crouch");
-            daconfilocktogglee = catt.CreateEntry<string>("mouse_lock_toggle", "LeftShift", null, "mouse lock keybind. when on, the mouse is locked and when off you use right click to rotate.");
-            daconfilockstartt = catt.CreateEntry<bool>("is_mouse_lock", true, null, "mouse is locked on start");
-            daconfitriggerr = catt.CreateEntry<string>("theright_trigger", "Mouse1", null, "shoot or use whatever is in your right hand, punches if your right hand is empty and mouse is locked");
-            daconfitriggerleftt = catt.CreateEntry<string>("theleft_trigger", "Mouse0", null, "shoot or use whatever is in your left hand, punches if your left hand is empty and mouse is locked");
-            daconfigripleftt = catt.CreateEntry<string>("hold_left", "Q", null, "press once to pick up the item in your left hand, press again to let go");
-            daconfigriprightt = catt.CreateEntry<string>("hold_right", "E", null, "press once to pick up the item in your right hand, press again to let go");
-            daconfipunchleftt = catt.CreateEntry<string>("punch_left", "Z", null, "keybind to punch in left hand");
-            daconfipunchrightt = catt.CreateEntry<string>("punch_right", "X", null, "keybind to punch in right hand");
-            daconfithrowleftt = catt.CreateEntry<string>("throw_left", "C", null, "while holding something in left hand press this to throw it");
-            daconfithrowrightt = catt.CreateEntry<string>("throw_right", "V", null, "while holding something in right hand press this to throw it");
-            daconfiputonn = catt.CreateEntry<string>("put_on_headset", "H", null, "intro room helper: lets go of the headset and holds it on your head for a moment so the game counts it as put on");
-            daconfisensss = catt.CreateEntry<float>("sensetitivy_look", 0.1f, null, null);
-            daconfithrowspeedd = catt.CreateEntry<float>("how_strong_throw", 6f, null, "how fast thrown objects go in meters a second");
-            daconfihandstartt = catt.CreateEntry<float>("where_hands_start", 0.45f, null, "how far in front of you your hands start, scroll wheel changes it while the mouse is locked");
-            daconfihandstepp = catt.CreateEntry<float>("hands_per_scrolll", 0.05f, null, "how much your hands move when you scroll");
-            daconfihandminn = catt.CreateEntry<float>("hands_closest", 0.01f, null, "the minimum distance your hands can be");
-            daconfihandmaxx = catt.CreateEntry<float>("hands_farthest", 1.2f, null, "the maximu distance your hands can be");
+            category = MelonPreferences.CreateCategory("SuperFlat");
+            forwardkey = category.CreateEntry<string>("go_forward", "W", null, "key to move forward");
+            backkey = category.CreateEntry<string>("go_back", "S", null, null);
+            leftkey = category.CreateEntry<string>("go_left", "A", null, null);
+            rightkey = category.CreateEntry<string>("go_right", "D", null, null);
+            walkspeed = category.CreateEntry<float>("go_speed", 2.5f, null, null);
+            crouchkey = category.CreateEntry<string>("crouch", "LeftCtrl", null, "key to crouch");
+            locktogglekey = category.CreateEntry<string>("mouse_lock_toggle", "LeftShift", null, "mouse lock keybind. when on, the mouse is locked and when off you use right click to rotate.");
+            lockonstart = category.CreateEntry<bool>("is_mouse_lock", true, null, "mouse is locked on start");
+            righttriggerkey = category.CreateEntry<string>("theright_trigger", "Mouse1", null, "shoot or use whatever is in your right hand, punches if your right hand is empty and mouse is locked");
+            lefttriggerkey = category.CreateEntry<string>("theleft_trigger", "Mouse0", null, "shoot or use whatever is in your left hand, punches if your left hand is empty and mouse is locked");
+            gripleftkey = category.CreateEntry<string>("hold_left", "Q", null, "press once to pick up the item in your left hand, press again to let go");
+            griprightkey = category.CreateEntry<string>("hold_right", "E", null, "press once to pick up the item in your right hand, press again to let go");
+            punchleftkey = category.CreateEntry<string>("punch_left", "Z", null, "keybind to punch in left hand");
+            punchrightkey = category.CreateEntry<string>("punch_right", "X", null, "keybind to punch in right hand");
+            throwleftkey = category.CreateEntry<string>("throw_left", "C", null, "while holding something in left hand press this to throw it");
+            throwrightkey = category.CreateEntry<string>("throw_right", "V", null, "while holding something in right hand press this to throw it");
+            putonkey = category.CreateEntry<string>("put_on_headset", "H", null, "intro room helper: lets go of the headset and holds it on your head for a moment so the game counts it as put on");
+            looksensitivity = category.CreateEntry<float>("sensetitivy_look", 0.1f, null, null);
+            throwspeed = category.CreateEntry<float>("how_strong_throw", 6f, null, "how fast thrown objects go in meters a second");
+            handstart = category.CreateEntry<float>("where_hands_start", 0.45f, null, "how far in front of you your hands start, scroll wheel changes it while the mouse is locked");
+            handstep = category.CreateEntry<float>("hands_per_scrolll", 0.05f, null, "how much your hands move when you scroll");
+            handmin = category.CreateEntry<float>("hands_closest", 0.01f, null, "the minimum distance your hands can be");
+            handmax = category.CreateEntry<float>("hands_farthest", 1.2f, null, "the maximu distance your hands can be");
             // The hand distance and lock state are read only once here; editing them later in the
             // file does not reset the live values, which scrolling and the toggle key change.
-            handdistt = daconfihandstartt.Value;
-            mouselockedd = daconfilockstartt.Value;
-            catt.SaveToFile(false);
+            handdist = handstart.Value;
+            mouselocked = lockonstart.Value;
+            category.SaveToFile(false);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace SuperFlat
         /// </summary>
         public override void OnPreferencesLoaded()
         {
-            bindcachee.Clear();
+            bindcache.Clear();
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace SuperFlat
             {
                 return null;
             }
-            if (bindcachee.TryGetValue(namee, out var ctrl))
+            if (bindcache.TryGetValue(namee, out var ctrl))
             {
                 return ctrl;
             }
@@ -233,7 +233,7 @@ namespace SuperFlat
             {
             }
             // The result is stored even when it is null, including after an exception.
-            bindcachee[namee] = ctrl2;
+            bindcache[namee] = ctrl2;
             return ctrl2;
         }
 
@@ -296,7 +296,7 @@ namespace SuperFlat
         /// </summary>
         public override void OnUpdate()
         {
-            if (downn(daconfiputonn))
+            if (downn(putonkey))
             {
                 startputonn();
             }
@@ -325,19 +325,19 @@ namespace SuperFlat
             {
                 // Leaving the launch screen resets the timer and stage, so a later VRLaunch starts
                 // over.
-                launchseenatidk = 0f;
-                stagee = 0;
+                launchseenat = 0f;
+                launchstage = 0;
                 return;
             }
             // Zero marks the time as not yet taken.
-            if (launchseenatidk == 0f)
+            if (launchseenat == 0f)
             {
-                launchseenatidk = Time.unscaledTime;
+                launchseenat = Time.unscaledTime;
             }
-            float num = Time.unscaledTime - launchseenatidk;
-            if (num > 6f && stagee == 0)
+            float num = Time.unscaledTime - launchseenat;
+            if (num > 6f && launchstage == 0)
             {
-                stagee = 1;
+                launchstage = 1;
                 try
                 {
                     if (current.asyncLoad == null)
@@ -350,9 +350,9 @@ namespace SuperFlat
                 {
                 }
             }
-            if (num > 8f && stagee == 1)
+            if (num > 8f && launchstage == 1)
             {
-                stagee = 2;
+                launchstage = 2;
                 try
                 {
                     if (current.asyncLoad != null)
@@ -374,12 +374,12 @@ namespace SuperFlat
         private static void thisgameshowisrigged()
         {
             string name = SceneManager.GetActiveScene().name;
-            if (name != lastscenee)
+            if (name != lastscene)
             {
-                lastscenee = name;
-                sceneseenatt = Time.unscaledTime;
+                lastscene = name;
+                sceneseenat = Time.unscaledTime;
                 // A new scene name arms the one-time recentre again.
-                fixeddd = false;
+                recentred = false;
             }
             if (UnityXRManager.CurrentInputSubsystem != null || name == "VRLaunch")
             {
@@ -390,11 +390,11 @@ namespace SuperFlat
             {
                 return;
             }
-            if (!fixeddd && Time.unscaledTime - sceneseenatt > 2f)
+            if (!recentred && Time.unscaledTime - sceneseenat > 2f)
             {
-                fixeddd = true;
+                recentred = true;
                 // Look yaw is taken again from the recentred heading, or the next look would undo it.
-                gotyawww = false;
+                gotyaw = false;
                 try
                 {
                     instance.AutoPosition();
@@ -408,9 +408,9 @@ namespace SuperFlat
             {
                 // Height eases at 4 m/s, so moving from 1.7 to 0.8 takes about 0.23 s instead of
                 // snapping.
-                float num = (heldd(daconficrouchh) ? 0.8f : 1.7f);
-                heighttt = Mathf.MoveTowards(heighttt, num, 4f * Time.unscaledDeltaTime);
-                instance.UnityXRHmdTransform.localPosition = new Vector3(0f, heighttt, 0f);
+                float num = (heldd(crouchkey) ? 0.8f : 1.7f);
+                headheight = Mathf.MoveTowards(headheight, num, 4f * Time.unscaledDeltaTime);
+                instance.UnityXRHmdTransform.localPosition = new Vector3(0f, headheight, 0f);
             }
         }
 
@@ -452,32 +452,32 @@ namespace SuperFlat
             {
                 return;
             }
-            if (downn(daconfilocktogglee))
+            if (downn(locktogglekey))
             {
-                mouselockedd = !mouselockedd;
+                mouselocked = !mouselocked;
             }
             if (!Application.isFocused)
             {
-                wasfocusedd = false;
+                wasfocused = false;
                 return;
             }
-            if (!wasfocusedd)
+            if (!wasfocused)
             {
-                wasfocusedd = true;
-                relockk = 2;
+                wasfocused = true;
+                relockframes = 2;
                 // Controls are looked up afresh after focus returns.
-                bindcachee.Clear();
+                bindcache.Clear();
             }
-            if (relockk > 0)
+            if (relockframes > 0)
             {
-                relockk--;
+                relockframes--;
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = true;
             }
             else
             {
-                Cursor.lockState = (mouselockedd ? CursorLockMode.Locked : CursorLockMode.None);
-                Cursor.visible = !mouselockedd;
+                Cursor.lockState = (mouselocked ? CursorLockMode.Locked : CursorLockMode.None);
+                Cursor.visible = !mouselocked;
             }
         }
 
@@ -487,7 +487,7 @@ namespace SuperFlat
         /// </summary>
         private static void scrollhandss()
         {
-            if (!(UnityXRManager.CurrentInputSubsystem != null) && mouselockedd && Application.isFocused)
+            if (!(UnityXRManager.CurrentInputSubsystem != null) && mouselocked && Application.isFocused)
             {
                 Mouse current = Mouse.current;
                 if (!(current == null))
@@ -495,7 +495,7 @@ namespace SuperFlat
                     float y = current.scroll.ReadValue().y;
                     if (y != 0f)
                     {
-                        handdistt = Mathf.Clamp(handdistt + Mathf.Sign(y) * daconfihandstepp.Value, daconfihandminn.Value, daconfihandmaxx.Value);
+                        handdist = Mathf.Clamp(handdist + Mathf.Sign(y) * handstep.Value, handmin.Value, handmax.Value);
                     }
                 }
             }
@@ -503,44 +503,44 @@ namespace SuperFlat
 
         private static void punchkeysss()
         {
-            if (downn(daconfipunchleftt))
+            if (downn(punchleftkey))
             {
                 punchleftat = Time.unscaledTime;
             }
-            if (downn(daconfipunchrightt))
+            if (downn(punchrightkey))
             {
                 punchrightat = Time.unscaledTime;
             }
             // Mouse triggers only punch while the mouse is locked, and only with an empty hand.
             // When both triggers share one key, that key punches with the right hand only, and
             // only while neither hand holds anything.
-            if (mouselockedd)
+            if (mouselocked)
             {
-                if (daconfitriggerr.Value == daconfitriggerleftt.Value)
+                if (righttriggerkey.Value == lefttriggerkey.Value)
                 {
-                    if (downn(daconfitriggerr) && !gripholdd[0] && !gripholdd[1])
+                    if (downn(righttriggerkey) && !griphold[0] && !griphold[1])
                     {
                         punchrightat = Time.unscaledTime;
                     }
                 }
                 else
                 {
-                    if (downn(daconfitriggerleftt) && !gripholdd[0])
+                    if (downn(lefttriggerkey) && !griphold[0])
                     {
                         punchleftat = Time.unscaledTime;
                     }
-                    if (downn(daconfitriggerr) && !gripholdd[1])
+                    if (downn(righttriggerkey) && !griphold[1])
                     {
                         punchrightat = Time.unscaledTime;
                     }
                 }
             }
             // A new throw cannot start until the previous one on that hand has finished its 0.5 s.
-            if (downn(daconfithrowleftt) && Time.unscaledTime - throwleftat > throwtotall)
+            if (downn(throwleftkey) && Time.unscaledTime - throwleftat > throwtotal)
             {
                 throwleftat = Time.unscaledTime;
             }
-            if (downn(daconfithrowrightt) && Time.unscaledTime - throwrightat > throwtotall)
+            if (downn(throwrightkey) && Time.unscaledTime - throwrightat > throwtotal)
             {
                 throwrightat = Time.unscaledTime;
             }
@@ -556,16 +556,16 @@ namespace SuperFlat
             for (int i = 0; i < 2; i++)
             {
                 float num = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
-                if ((num < 0f || num >= throwtotall) && downn((i == 0) ? daconfigripleftt : daconfigriprightt))
+                if ((num < 0f || num >= throwtotal) && downn((i == 0) ? gripleftkey : griprightkey))
                 {
-                    gripholdd[i] = !gripholdd[i];
-                    if (gripholdd[i])
+                    griphold[i] = !griphold[i];
+                    if (griphold[i])
                     {
-                        griponframee[i] = Time.frameCount;
+                        griponframe[i] = Time.frameCount;
                     }
                     else
                     {
-                        gripoffframee[i] = Time.frameCount;
+                        gripoffframe[i] = Time.frameCount;
                     }
                 }
             }
@@ -581,14 +581,14 @@ namespace SuperFlat
             for (int i = 0; i < 2; i++)
             {
                 float num = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
-                bool flag = num >= 0f && num < throwtotall;
+                bool flag = num >= 0f && num < throwtotal;
                 bool flag2 = flag && num < throwreleaseat;
-                if (throwheldd[i] && !flag2 && flag)
+                if (throwheld[i] && !flag2 && flag)
                 {
-                    throwupframee[i] = Time.frameCount;
-                    gripholdd[i] = false;
+                    throwupframe[i] = Time.frameCount;
+                    griphold[i] = false;
                 }
-                throwheldd[i] = flag2;
+                throwheld[i] = flag2;
             }
         }
 
@@ -599,21 +599,21 @@ namespace SuperFlat
         private static Vector3 throwoffsett(float startt)
         {
             float num = Time.unscaledTime - startt;
-            if (num < 0f || num >= throwtotall)
+            if (num < 0f || num >= throwtotal)
             {
                 return Vector3.zero;
             }
             Vector3 b = new Vector3(0f, 0.25f, -0.25f);
             Vector3 b2 = new Vector3(0f, 0.1f, 0.55f);
-            if (num < throwwindupp)
+            if (num < throwwindup)
             {
-                return Vector3.Lerp(Vector3.zero, b, num / throwwindupp);
+                return Vector3.Lerp(Vector3.zero, b, num / throwwindup);
             }
             if (num < 0.3f)
             {
-                return Vector3.Lerp(b, b2, (num - throwwindupp) / (0.3f - throwwindupp));
+                return Vector3.Lerp(b, b2, (num - throwwindup) / (0.3f - throwwindup));
             }
-            return Vector3.Lerp(b2, Vector3.zero, (num - 0.3f) / (throwtotall - 0.3f));
+            return Vector3.Lerp(b2, Vector3.zero, (num - 0.3f) / (throwtotal - 0.3f));
         }
 
         /// <summary>
@@ -624,11 +624,11 @@ namespace SuperFlat
         private static Vector3 throwvelocityy(float startt)
         {
             float num = Time.unscaledTime - startt;
-            if (num < throwwindupp || num > throwvelendd)
+            if (num < throwwindup || num > throwvelend)
             {
                 return Vector3.zero;
             }
-            return ((lastheadrott * Vector3.forward + Vector3.up * 0.35f).normalized) * daconfithrowspeedd.Value;
+            return ((lastheadrot * Vector3.forward + Vector3.up * 0.35f).normalized) * throwspeed.Value;
         }
 
         /// <summary>
@@ -638,8 +638,8 @@ namespace SuperFlat
         private static bool gripsidee(int ii, int modee)
         {
             float num = Time.unscaledTime - ((ii == 0) ? throwleftat : throwrightat);
-            bool flag = num >= 0f && num < throwtotall;
-            if (modee == 2 && Time.frameCount - throwupframee[ii] <= 1)
+            bool flag = num >= 0f && num < throwtotal;
+            if (modee == 2 && Time.frameCount - throwupframe[ii] <= 1)
             {
                 return true;
             }
@@ -649,9 +649,9 @@ namespace SuperFlat
             }
             return modee switch
             {
-                0 => gripholdd[ii],
-                1 => Time.frameCount - griponframee[ii] <= 1,
-                _ => Time.frameCount - gripoffframee[ii] <= 1,
+                0 => griphold[ii],
+                1 => Time.frameCount - griponframe[ii] <= 1,
+                _ => Time.frameCount - gripoffframe[ii] <= 1,
             };
         }
 
@@ -677,19 +677,19 @@ namespace SuperFlat
         {
             for (int i = 0; i < 2; i++)
             {
-                if (gripholdd[i])
+                if (griphold[i])
                 {
-                    gripholdd[i] = false;
-                    gripoffframee[i] = Time.frameCount;
+                    griphold[i] = false;
+                    gripoffframe[i] = Time.frameCount;
                 }
             }
-            putonuntill = Time.unscaledTime + 1.5f;
+            putonuntil = Time.unscaledTime + 1.5f;
             MelonLogger.Msg("put_on_headset: releasing and holding the headset on your head");
         }
 
         private static void tickputonn()
         {
-            if (Time.unscaledTime >= putonuntill)
+            if (Time.unscaledTime >= putonuntil)
             {
                 return;
             }
@@ -707,7 +707,7 @@ namespace SuperFlat
             VRHeadset componentt = collider.GetComponent<VRHeadset>();
             if (componentt != null && componentt.HasBeenPutOn)
             {
-                putonuntill = 0f;
+                putonuntil = 0f;
                 MelonLogger.Msg("put_on_headset: headset is on");
                 return;
             }
@@ -743,23 +743,23 @@ namespace SuperFlat
             {
                 return;
             }
-            Vector3 vector = ((instance.UnityXRHmdTransform != null) ? instance.UnityXRHmdTransform.position : instance.transform.position + Vector3.up * heighttt);
-            Quaternion quaternion = Quaternion.Euler(0f, instance.transform.eulerAngles.y, 0f) * Quaternion.Euler(pitchhh, 0f, 0f);
-            lastheadrott = quaternion;
+            Vector3 vector = ((instance.UnityXRHmdTransform != null) ? instance.UnityXRHmdTransform.position : instance.transform.position + Vector3.up * headheight);
+            Quaternion quaternion = Quaternion.Euler(0f, instance.transform.eulerAngles.y, 0f) * Quaternion.Euler(pitch, 0f, 0f);
+            lastheadrot = quaternion;
             if (instance.UnityXRHmdTransform != null)
             {
-                instance.UnityXRHmdTransform.localRotation = Quaternion.Euler(pitchhh, 0f, 0f);
+                instance.UnityXRHmdTransform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             }
             // Side and drop offsets shrink as the hands come closer. At the starting distance the
             // hands sit 0.2 m to each side and 0.25 m low. At the closest setting both offsets are
             // 0, so the hands meet in front of the eyes.
-            float num = Mathf.Clamp01(Mathf.InverseLerp(daconfihandminn.Value, daconfihandstartt.Value, handdistt));
+            float num = Mathf.Clamp01(Mathf.InverseLerp(handmin.Value, handstart.Value, handdist));
             float num2 = 0.2f * num;
             float num3 = -0.25f * num;
             // A punch adds up to 1 m forward. The throw offset is added in head space, so it
             // follows the look direction.
-            Vector3 vector2 = vector + quaternion * (new Vector3(num2, num3, handdistt + 1f * punchamountt(punchrightat)) + throwoffsett(throwrightat));
-            Vector3 vector3 = vector + quaternion * (new Vector3(0f - num2, num3, handdistt + 1f * punchamountt(punchleftat)) + throwoffsett(throwleftat));
+            Vector3 vector2 = vector + quaternion * (new Vector3(num2, num3, handdist + 1f * punchamountt(punchrightat)) + throwoffsett(throwrightat));
+            Vector3 vector3 = vector + quaternion * (new Vector3(0f - num2, num3, handdist + 1f * punchamountt(punchleftat)) + throwoffsett(throwleftat));
             puttt(instance.UnityXRRightControllerTransform, vector2, quaternion);
             puttt(instance.UnityXRLeftControllerTransform, vector3, quaternion);
             for (int i = 0; i < VRHandController.all.Count; i++)
@@ -814,7 +814,7 @@ namespace SuperFlat
                 {
                     return Vector3.zero;
                 }
-                vector = lastheadrott * Vector3.forward * ((num2 < 0.08f) ? 12.5f : (-5f));
+                vector = lastheadrot * Vector3.forward * ((num2 < 0.08f) ? 12.5f : (-5f));
             }
             // Converts the velocity into rig space for callers that want local values.
             if (localll)
@@ -850,14 +850,14 @@ namespace SuperFlat
             {
                 // With a shared trigger key, the right trigger fires unless only the left hand
                 // holds something, and the left fires only while the left hand holds something.
-                bool num = daconfitriggerr.Value == daconfitriggerleftt.Value;
-                if (flag && (!num || gripholdd[1] || !gripholdd[0]))
+                bool num = righttriggerkey.Value == lefttriggerkey.Value;
+                if (flag && (!num || griphold[1] || !griphold[0]))
                 {
-                    flag3 |= bindmodee(daconfitriggerr, modee);
+                    flag3 |= bindmodee(righttriggerkey, modee);
                 }
-                if (flag2 && (!num || gripholdd[0]))
+                if (flag2 && (!num || griphold[0]))
                 {
-                    flag3 |= bindmodee(daconfitriggerleftt, modee);
+                    flag3 |= bindmodee(lefttriggerkey, modee);
                 }
             }
             if (axis == VRInputManager.Axis.Grip)
@@ -893,9 +893,9 @@ namespace SuperFlat
         /// </summary>
         private static void makeheadsetfakee()
         {
-            if (!(Time.unscaledTime < nexttimeidk))
+            if (!(Time.unscaledTime < nextfakeheadsetat))
             {
-                nexttimeidk = Time.unscaledTime + 1f;
+                nextfakeheadsetat = Time.unscaledTime + 1f;
                 if (UnityXRManager.CurrentInputSubsystem != null)
                 {
                     return;
@@ -928,36 +928,36 @@ namespace SuperFlat
             Mouse current = Mouse.current;
             // Yaw starts from the rig's current heading the first time, so the view does not snap
             // to zero.
-            if (!gotyawww)
+            if (!gotyaw)
             {
-                gotyawww = true;
-                yawww = transform.eulerAngles.y;
+                gotyaw = true;
+                yaw = transform.eulerAngles.y;
             }
-            if (current != null && mouselockedd && relockk == 0 && Application.isFocused)
+            if (current != null && mouselocked && relockframes == 0 && Application.isFocused)
             {
                 Vector2 vector = current.delta.ReadValue();
-                yawww += vector.x * daconfisensss.Value;
-                pitchhh = Mathf.Clamp(pitchhh - vector.y * daconfisensss.Value, -89f, 89f);
-                transform.rotation = Quaternion.Euler(0f, yawww, 0f);
+                yaw += vector.x * looksensitivity.Value;
+                pitch = Mathf.Clamp(pitch - vector.y * looksensitivity.Value, -89f, 89f);
+                transform.rotation = Quaternion.Euler(0f, yaw, 0f);
             }
             if (instance.Head != null)
             {
-                instance.Head.localRotation = Quaternion.Euler(pitchhh, 0f, 0f);
+                instance.Head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             }
             Vector3 zero = Vector3.zero;
-            if (heldd(daconfiforwardd))
+            if (heldd(forwardkey))
             {
                 zero += transform.forward;
             }
-            if (heldd(daconfibackk))
+            if (heldd(backkey))
             {
                 zero -= transform.forward;
             }
-            if (heldd(daconfirightt))
+            if (heldd(rightkey))
             {
                 zero += transform.right;
             }
-            if (heldd(daconfileftt))
+            if (heldd(leftkey))
             {
                 zero -= transform.right;
             }
@@ -966,7 +966,7 @@ namespace SuperFlat
             zero.y = 0f;
             if (zero != Vector3.zero)
             {
-                transform.position += zero.normalized * daconfispeedd.Value * Time.unscaledDeltaTime;
+                transform.position += zero.normalized * walkspeed.Value * Time.unscaledDeltaTime;
             }
         }
     }
