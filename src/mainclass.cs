@@ -172,7 +172,7 @@ namespace SuperFlat
         /// resolve is cached as null too, so it is not parsed again every frame. Only Mouse0 to
         /// Mouse4 map to buttons, and any other "Mouse" name gives null.
         /// </summary>
-        private static ButtonControl getbindd(string namee)
+        private static ButtonControl getbind(string namee)
         {
             if (string.IsNullOrEmpty(namee))
             {
@@ -237,9 +237,9 @@ namespace SuperFlat
             return ctrl2;
         }
 
-        private static bool heldd(MelonPreferences_Entry<string> entryy)
+        private static bool held(MelonPreferences_Entry<string> entryy)
         {
-            ButtonControl buttonControl = getbindd(entryy.Value);
+            ButtonControl buttonControl = getbind(entryy.Value);
             if (buttonControl != null)
             {
                 return buttonControl.isPressed;
@@ -247,9 +247,9 @@ namespace SuperFlat
             return false;
         }
 
-        private static bool downn(MelonPreferences_Entry<string> entryy)
+        private static bool down(MelonPreferences_Entry<string> entryy)
         {
-            ButtonControl buttonControl = getbindd(entryy.Value);
+            ButtonControl buttonControl = getbind(entryy.Value);
             if (buttonControl != null)
             {
                 return buttonControl.wasPressedThisFrame;
@@ -257,9 +257,9 @@ namespace SuperFlat
             return false;
         }
 
-        private static bool upp(MelonPreferences_Entry<string> entryy)
+        private static bool up(MelonPreferences_Entry<string> entryy)
         {
-            ButtonControl buttonControl = getbindd(entryy.Value);
+            ButtonControl buttonControl = getbind(entryy.Value);
             if (buttonControl != null)
             {
                 return buttonControl.wasReleasedThisFrame;
@@ -269,15 +269,15 @@ namespace SuperFlat
 
         /// <summary>
         /// Modes: 0 means held, 1 means pressed this frame, and anything else means released this
-        /// frame. fakepress and gripsidee use the same codes.
+        /// frame. fakepress and gripstate use the same codes.
         /// </summary>
-        private static bool bindmodee(MelonPreferences_Entry<string> entryy, int modee)
+        private static bool bindstate(MelonPreferences_Entry<string> entryy, int modee)
         {
             return modee switch
             {
-                1 => downn(entryy),
-                0 => heldd(entryy),
-                _ => upp(entryy),
+                1 => down(entryy),
+                0 => held(entryy),
+                _ => up(entryy),
             };
         }
 
@@ -292,24 +292,24 @@ namespace SuperFlat
 
         /// <summary>
         /// Order matters: mouse lock and look run before movement and punches, and grip runs before
-        /// throw, so that throwtickk can clear a grip set in the same frame. Hands are placed last.
+        /// throw, so that throwtick can clear a grip set in the same frame. Hands are placed last.
         /// </summary>
         public override void OnUpdate()
         {
-            if (downn(putonkey))
+            if (down(putonkey))
             {
-                startputonn();
+                startputon();
             }
-            tickputonn();
-            fixthescreenthatloads();
-            thisgameshowisrigged();
-            makeheadsetfakee();
-            mouselocktickk();
-            scrollhandss();
-            itstimeforwasd();
-            punchkeysss();
-            gripticc();
-            throwtickk();
+            tickputon();
+            fixlaunchscreen();
+            rigtick();
+            fakeheadset();
+            mouselocktick();
+            scrollhands();
+            lookandwalk();
+            punchandthrowkeys();
+            griptick();
+            throwtick();
             handsinfront();
         }
 
@@ -318,7 +318,7 @@ namespace SuperFlat
         /// and at 8 seconds it lets the scene activate. Each stage runs once per appearance of
         /// VRLaunch.
         /// </summary>
-        private static void fixthescreenthatloads()
+        private static void fixlaunchscreen()
         {
             VRLaunch current = VRLaunch._i;
             if (current == null)
@@ -371,7 +371,7 @@ namespace SuperFlat
         /// rig once per scene, 2 seconds after the scene changes, and keeps the fake head at
         /// standing or crouch height.
         /// </summary>
-        private static void thisgameshowisrigged()
+        private static void rigtick()
         {
             string name = SceneManager.GetActiveScene().name;
             if (name != lastscene)
@@ -408,13 +408,13 @@ namespace SuperFlat
             {
                 // Height eases at 4 m/s, so moving from 1.7 to 0.8 takes about 0.23 s instead of
                 // snapping.
-                float num = (heldd(crouchkey) ? 0.8f : 1.7f);
+                float num = (held(crouchkey) ? 0.8f : 1.7f);
                 headheight = Mathf.MoveTowards(headheight, num, 4f * Time.unscaledDeltaTime);
                 instance.UnityXRHmdTransform.localPosition = new Vector3(0f, headheight, 0f);
             }
         }
 
-        private static void puttt(Transform tt, Vector3 pos, Quaternion rot)
+        private static void place(Transform tt, Vector3 pos, Quaternion rot)
         {
             if (tt != null)
             {
@@ -428,7 +428,7 @@ namespace SuperFlat
         /// falls back over 0.2 s. For example, 0.14 s after the press gives 0.04/0.08 = 0.5, the
         /// peak of 1 comes at 0.18 s, and it is 0 again from 0.38 s.
         /// </summary>
-        private static float punchamountt(float startt)
+        private static float punchamount(float startt)
         {
             float num = Time.unscaledTime - startt - 0.1f;
             if (num < 0f || num > 0.28f)
@@ -446,13 +446,13 @@ namespace SuperFlat
         /// Without XR input, the toggle key flips the lock. After focus returns, the cursor stays
         /// free for two frames before the lock is applied again.
         /// </summary>
-        private static void mouselocktickk()
+        private static void mouselocktick()
         {
             if (UnityXRManager.CurrentInputSubsystem != null)
             {
                 return;
             }
-            if (downn(locktogglekey))
+            if (down(locktogglekey))
             {
                 mouselocked = !mouselocked;
             }
@@ -485,7 +485,7 @@ namespace SuperFlat
         /// Each scroll notch moves the hands by one step, whatever the wheel magnitude, clamped
         /// between the closest and farthest settings.
         /// </summary>
-        private static void scrollhandss()
+        private static void scrollhands()
         {
             if (!(UnityXRManager.CurrentInputSubsystem != null) && mouselocked && Application.isFocused)
             {
@@ -501,13 +501,13 @@ namespace SuperFlat
             }
         }
 
-        private static void punchkeysss()
+        private static void punchandthrowkeys()
         {
-            if (downn(punchleftkey))
+            if (down(punchleftkey))
             {
                 punchleftat = Time.unscaledTime;
             }
-            if (downn(punchrightkey))
+            if (down(punchrightkey))
             {
                 punchrightat = Time.unscaledTime;
             }
@@ -518,29 +518,29 @@ namespace SuperFlat
             {
                 if (righttriggerkey.Value == lefttriggerkey.Value)
                 {
-                    if (downn(righttriggerkey) && !griphold[0] && !griphold[1])
+                    if (down(righttriggerkey) && !griphold[0] && !griphold[1])
                     {
                         punchrightat = Time.unscaledTime;
                     }
                 }
                 else
                 {
-                    if (downn(lefttriggerkey) && !griphold[0])
+                    if (down(lefttriggerkey) && !griphold[0])
                     {
                         punchleftat = Time.unscaledTime;
                     }
-                    if (downn(righttriggerkey) && !griphold[1])
+                    if (down(righttriggerkey) && !griphold[1])
                     {
                         punchrightat = Time.unscaledTime;
                     }
                 }
             }
             // A new throw cannot start until the previous one on that hand has finished its 0.5 s.
-            if (downn(throwleftkey) && Time.unscaledTime - throwleftat > throwtotal)
+            if (down(throwleftkey) && Time.unscaledTime - throwleftat > throwtotal)
             {
                 throwleftat = Time.unscaledTime;
             }
-            if (downn(throwrightkey) && Time.unscaledTime - throwrightat > throwtotal)
+            if (down(throwrightkey) && Time.unscaledTime - throwrightat > throwtotal)
             {
                 throwrightat = Time.unscaledTime;
             }
@@ -551,12 +551,12 @@ namespace SuperFlat
         /// interrupted. The frame number is recorded for the one-frame pressed and released
         /// reports.
         /// </summary>
-        private static void gripticc()
+        private static void griptick()
         {
             for (int i = 0; i < 2; i++)
             {
                 float num = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
-                if ((num < 0f || num >= throwtotal) && downn((i == 0) ? gripleftkey : griprightkey))
+                if ((num < 0f || num >= throwtotal) && down((i == 0) ? gripleftkey : griprightkey))
                 {
                     griphold[i] = !griphold[i];
                     if (griphold[i])
@@ -573,10 +573,10 @@ namespace SuperFlat
 
         /// <summary>
         /// Keeps the grip held during the first 0.24 s of a throw. On the first frame past that
-        /// point it drops the grip and records the release frame, and gripsidee reports that as the
+        /// point it drops the grip and records the release frame, and gripstate reports that as the
         /// release.
         /// </summary>
-        private static void throwtickk()
+        private static void throwtick()
         {
             for (int i = 0; i < 2; i++)
             {
@@ -596,7 +596,7 @@ namespace SuperFlat
         /// Hand path relative to the head during a throw. It pulls up and back until 0.12 s, swings
         /// forward to (0, 0.1, 0.55) by 0.3 s, then returns to rest at 0.5 s.
         /// </summary>
-        private static Vector3 throwoffsett(float startt)
+        private static Vector3 throwoffset(float startt)
         {
             float num = Time.unscaledTime - startt;
             if (num < 0f || num >= throwtotal)
@@ -621,7 +621,7 @@ namespace SuperFlat
         /// release, so the game sees motion when the object is let go. The direction is the look
         /// direction tilted upward by 0.35 before normalising.
         /// </summary>
-        private static Vector3 throwvelocityy(float startt)
+        private static Vector3 throwvelocity(float startt)
         {
             float num = Time.unscaledTime - startt;
             if (num < throwwindup || num > throwvelend)
@@ -635,7 +635,7 @@ namespace SuperFlat
         /// Grip state as the game sees it. A throw overrides the toggle: the hand is held until
         /// release, then the release is reported for up to one frame after the release frame.
         /// </summary>
-        private static bool gripsidee(int ii, int modee)
+        private static bool gripstate(int ii, int modee)
         {
             float num = Time.unscaledTime - ((ii == 0) ? throwleftat : throwrightat);
             bool flag = num >= 0f && num < throwtotal;
@@ -655,7 +655,7 @@ namespace SuperFlat
             };
         }
 
-        private static Collider findcolll(string namee, Vector3 centerr)
+        private static Collider findcollider(string namee, Vector3 centerr)
         {
             // Searches every layer, triggers included, within 6 m, and returns the first collider
             // with that exact object name.
@@ -670,10 +670,10 @@ namespace SuperFlat
         }
 
         /// <summary>
-        /// Drops anything held, then for 1.5 s tickputonn keeps pulling the headset object onto the
+        /// Drops anything held, then for 1.5 s tickputon keeps pulling the headset object onto the
         /// head.
         /// </summary>
-        private static void startputonn()
+        private static void startputon()
         {
             for (int i = 0; i < 2; i++)
             {
@@ -687,7 +687,7 @@ namespace SuperFlat
             MelonLogger.Msg("put_on_headset: releasing and holding the headset on your head");
         }
 
-        private static void tickputonn()
+        private static void tickputon()
         {
             if (Time.unscaledTime >= putonuntil)
             {
@@ -699,7 +699,7 @@ namespace SuperFlat
                 return;
             }
             Transform transform = ((instance.UnityXRHmdTransform != null) ? instance.UnityXRHmdTransform : instance.transform);
-            Collider collider = findcolll("VRHeadset", transform.position);
+            Collider collider = findcollider("VRHeadset", transform.position);
             if (collider == null)
             {
                 return;
@@ -758,10 +758,10 @@ namespace SuperFlat
             float num3 = -0.25f * num;
             // A punch adds up to 1 m forward. The throw offset is added in head space, so it
             // follows the look direction.
-            Vector3 vector2 = vector + quaternion * (new Vector3(num2, num3, handdist + 1f * punchamountt(punchrightat)) + throwoffsett(throwrightat));
-            Vector3 vector3 = vector + quaternion * (new Vector3(0f - num2, num3, handdist + 1f * punchamountt(punchleftat)) + throwoffsett(throwleftat));
-            puttt(instance.UnityXRRightControllerTransform, vector2, quaternion);
-            puttt(instance.UnityXRLeftControllerTransform, vector3, quaternion);
+            Vector3 vector2 = vector + quaternion * (new Vector3(num2, num3, handdist + 1f * punchamount(punchrightat)) + throwoffset(throwrightat));
+            Vector3 vector3 = vector + quaternion * (new Vector3(0f - num2, num3, handdist + 1f * punchamount(punchleftat)) + throwoffset(throwleftat));
+            place(instance.UnityXRRightControllerTransform, vector2, quaternion);
+            place(instance.UnityXRLeftControllerTransform, vector3, quaternion);
             for (int i = 0; i < VRHandController.all.Count; i++)
             {
                 VRHandController vRHandController = VRHandController.all[i];
@@ -775,7 +775,7 @@ namespace SuperFlat
         /// <summary>
         /// Controller velocity as reported to the game. A throw on either side comes first, and the
         /// right side is checked before the left. Otherwise a punch gives 12.5 m/s outward, then -5
-        /// m/s on the way back. This matches punchamountt: 12.5 × 0.08 = 1 m out and 5 × 0.2 = 1 m
+        /// m/s on the way back. This matches punchamount: 12.5 × 0.08 = 1 m out and 5 × 0.2 = 1 m
         /// back.
         /// </summary>
         public static Vector3 fakevelocity(VRInputManager.Controller controller, bool localll)
@@ -789,12 +789,12 @@ namespace SuperFlat
             Vector3 vector = Vector3.zero;
             if (flag)
             {
-                vector = throwvelocityy(throwrightat);
+                vector = throwvelocity(throwrightat);
             }
             // A bitwise & on bools evaluates both sides, with the same result as &&.
             if (vector == Vector3.zero & flag2)
             {
-                vector = throwvelocityy(throwleftat);
+                vector = throwvelocity(throwleftat);
             }
             if (vector == Vector3.zero)
             {
@@ -853,22 +853,22 @@ namespace SuperFlat
                 bool num = righttriggerkey.Value == lefttriggerkey.Value;
                 if (flag && (!num || griphold[1] || !griphold[0]))
                 {
-                    flag3 |= bindmodee(righttriggerkey, modee);
+                    flag3 |= bindstate(righttriggerkey, modee);
                 }
                 if (flag2 && (!num || griphold[0]))
                 {
-                    flag3 |= bindmodee(lefttriggerkey, modee);
+                    flag3 |= bindstate(lefttriggerkey, modee);
                 }
             }
             if (axis == VRInputManager.Axis.Grip)
             {
                 if (flag)
                 {
-                    flag3 |= gripsidee(1, modee);
+                    flag3 |= gripstate(1, modee);
                 }
                 if (flag2)
                 {
-                    flag3 |= gripsidee(0, modee);
+                    flag3 |= gripstate(0, modee);
                 }
             }
             // Grip reads as held for 0.6 s after a punch, which covers the full 0.38 s punch
@@ -891,7 +891,7 @@ namespace SuperFlat
         /// Runs at most once a second. It enables dev movement and raises the mounted event, so the
         /// game acts as if a headset is worn.
         /// </summary>
-        private static void makeheadsetfakee()
+        private static void fakeheadset()
         {
             if (!(Time.unscaledTime < nextfakeheadsetat))
             {
@@ -913,7 +913,7 @@ namespace SuperFlat
         /// Mouse look turns only the rig yaw. Pitch is applied to the head and clamped to ±89°, so
         /// the view never flips. Turning is skipped while the cursor is being relocked.
         /// </summary>
-        private static void itstimeforwasd()
+        private static void lookandwalk()
         {
             if (UnityXRManager.CurrentInputSubsystem != null)
             {
@@ -945,19 +945,19 @@ namespace SuperFlat
                 instance.Head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             }
             Vector3 zero = Vector3.zero;
-            if (heldd(forwardkey))
+            if (held(forwardkey))
             {
                 zero += transform.forward;
             }
-            if (heldd(backkey))
+            if (held(backkey))
             {
                 zero -= transform.forward;
             }
-            if (heldd(rightkey))
+            if (held(rightkey))
             {
                 zero += transform.right;
             }
-            if (heldd(leftkey))
+            if (held(leftkey))
             {
                 zero -= transform.right;
             }
