@@ -172,60 +172,59 @@ namespace SuperFlat
         /// resolve is cached as null too, so it is not parsed again every frame. Only Mouse0 to
         /// Mouse4 map to buttons, and any other "Mouse" name gives null.
         /// </summary>
-        private static ButtonControl getbind(string namee)
+        private static ButtonControl getbind(string name)
         {
-            if (string.IsNullOrEmpty(namee))
+            if (string.IsNullOrEmpty(name))
             {
                 return null;
             }
-            if (bindcache.TryGetValue(namee, out var ctrl))
+            if (bindcache.TryGetValue(name, out var cached))
             {
-                return ctrl;
+                return cached;
             }
-            ButtonControl ctrl2 = null;
+            ButtonControl control = null;
             try
             {
-                Mouse current;
-                if (namee.StartsWith("Mouse"))
+                if (name.StartsWith("Mouse"))
                 {
-                    current = Mouse.current;
+                    Mouse mouse = Mouse.current;
                     // A missing device returns before the cache write, so the lookup is tried
                     // again once the device exists.
-                    if (current == null)
+                    if (mouse == null)
                     {
                         return null;
                     }
-                    switch (namee)
+                    switch (name)
                     {
                         case "Mouse0":
-                            ctrl2 = current.leftButton;
+                            control = mouse.leftButton;
                             break;
                         case "Mouse1":
-                            ctrl2 = current.rightButton;
+                            control = mouse.rightButton;
                             break;
                         case "Mouse2":
-                            ctrl2 = current.middleButton;
+                            control = mouse.middleButton;
                             break;
                         case "Mouse3":
-                            ctrl2 = current.backButton;
+                            control = mouse.backButton;
                             break;
                         case "Mouse4":
-                            ctrl2 = current.forwardButton;
+                            control = mouse.forwardButton;
                             break;
                     }
                 }
                 else
                 {
-                    Keyboard current2 = Keyboard.current;
-                    if (current2 == null)
+                    Keyboard keyboard = Keyboard.current;
+                    if (keyboard == null)
                     {
                         return null;
                     }
                     // Key names are parsed without regard to case, so "leftctrl" works. "None" and
                     // Key.None mean unbound.
-                    if (namee != "None" && Enum.TryParse<Key>(namee, ignoreCase: true, out var result) && result != Key.None)
+                    if (name != "None" && Enum.TryParse<Key>(name, ignoreCase: true, out var key) && key != Key.None)
                     {
-                        ctrl2 = current2[result];
+                        control = keyboard[key];
                     }
                 }
             }
@@ -233,13 +232,13 @@ namespace SuperFlat
             {
             }
             // The result is stored even when it is null, including after an exception.
-            bindcache[namee] = ctrl2;
-            return ctrl2;
+            bindcache[name] = control;
+            return control;
         }
 
-        private static bool held(MelonPreferences_Entry<string> entryy)
+        private static bool held(MelonPreferences_Entry<string> entry)
         {
-            ButtonControl buttonControl = getbind(entryy.Value);
+            ButtonControl buttonControl = getbind(entry.Value);
             if (buttonControl != null)
             {
                 return buttonControl.isPressed;
@@ -247,9 +246,9 @@ namespace SuperFlat
             return false;
         }
 
-        private static bool down(MelonPreferences_Entry<string> entryy)
+        private static bool down(MelonPreferences_Entry<string> entry)
         {
-            ButtonControl buttonControl = getbind(entryy.Value);
+            ButtonControl buttonControl = getbind(entry.Value);
             if (buttonControl != null)
             {
                 return buttonControl.wasPressedThisFrame;
@@ -257,9 +256,9 @@ namespace SuperFlat
             return false;
         }
 
-        private static bool up(MelonPreferences_Entry<string> entryy)
+        private static bool up(MelonPreferences_Entry<string> entry)
         {
-            ButtonControl buttonControl = getbind(entryy.Value);
+            ButtonControl buttonControl = getbind(entry.Value);
             if (buttonControl != null)
             {
                 return buttonControl.wasReleasedThisFrame;
@@ -271,13 +270,13 @@ namespace SuperFlat
         /// Modes: 0 means held, 1 means pressed this frame, and anything else means released this
         /// frame. fakepress and gripstate use the same codes.
         /// </summary>
-        private static bool bindstate(MelonPreferences_Entry<string> entryy, int modee)
+        private static bool bindstate(MelonPreferences_Entry<string> entry, int mode)
         {
-            return modee switch
+            return mode switch
             {
-                1 => down(entryy),
-                0 => held(entryy),
-                _ => up(entryy),
+                1 => down(entry),
+                0 => held(entry),
+                _ => up(entry),
             };
         }
 
@@ -320,8 +319,8 @@ namespace SuperFlat
         /// </summary>
         private static void fixlaunchscreen()
         {
-            VRLaunch current = VRLaunch._i;
-            if (current == null)
+            VRLaunch launch = VRLaunch._i;
+            if (launch == null)
             {
                 // Leaving the launch screen resets the timer and stage, so a later VRLaunch starts
                 // over.
@@ -334,30 +333,30 @@ namespace SuperFlat
             {
                 launchseenat = Time.unscaledTime;
             }
-            float num = Time.unscaledTime - launchseenat;
-            if (num > 6f && launchstage == 0)
+            float elapsed = Time.unscaledTime - launchseenat;
+            if (elapsed > 6f && launchstage == 0)
             {
                 launchstage = 1;
                 try
                 {
-                    if (current.asyncLoad == null)
+                    if (launch.asyncLoad == null)
                     {
                         VRLaunch.LoadSavedLevel();
                     }
-                    current.OnLoadCompleted();
+                    launch.OnLoadCompleted();
                 }
                 catch (Exception)
                 {
                 }
             }
-            if (num > 8f && launchstage == 1)
+            if (elapsed > 8f && launchstage == 1)
             {
                 launchstage = 2;
                 try
                 {
-                    if (current.asyncLoad != null)
+                    if (launch.asyncLoad != null)
                     {
-                        current.asyncLoad.AllowSceneActivation();
+                        launch.asyncLoad.AllowSceneActivation();
                     }
                 }
                 catch (Exception)
@@ -385,8 +384,8 @@ namespace SuperFlat
             {
                 return;
             }
-            CameraRig instance = MonoBehaviourSingleton<CameraRig>.Instance;
-            if (instance == null)
+            CameraRig rig = MonoBehaviourSingleton<CameraRig>.Instance;
+            if (rig == null)
             {
                 return;
             }
@@ -397,29 +396,29 @@ namespace SuperFlat
                 gotyaw = false;
                 try
                 {
-                    instance.AutoPosition();
-                    instance.AutoRotate();
+                    rig.AutoPosition();
+                    rig.AutoRotate();
                 }
                 catch (Exception)
                 {
                 }
             }
-            if (!(instance.UnityXRHmdTransform == null))
+            if (!(rig.UnityXRHmdTransform == null))
             {
                 // Height eases at 4 m/s, so moving from 1.7 to 0.8 takes about 0.23 s instead of
                 // snapping.
-                float num = (held(crouchkey) ? 0.8f : 1.7f);
-                headheight = Mathf.MoveTowards(headheight, num, 4f * Time.unscaledDeltaTime);
-                instance.UnityXRHmdTransform.localPosition = new Vector3(0f, headheight, 0f);
+                float target = (held(crouchkey) ? 0.8f : 1.7f);
+                headheight = Mathf.MoveTowards(headheight, target, 4f * Time.unscaledDeltaTime);
+                rig.UnityXRHmdTransform.localPosition = new Vector3(0f, headheight, 0f);
             }
         }
 
-        private static void place(Transform tt, Vector3 pos, Quaternion rot)
+        private static void place(Transform target, Vector3 pos, Quaternion rot)
         {
-            if (tt != null)
+            if (target != null)
             {
-                tt.position = pos;
-                tt.rotation = rot;
+                target.position = pos;
+                target.rotation = rot;
             }
         }
 
@@ -428,18 +427,18 @@ namespace SuperFlat
         /// falls back over 0.2 s. For example, 0.14 s after the press gives 0.04/0.08 = 0.5, the
         /// peak of 1 comes at 0.18 s, and it is 0 again from 0.38 s.
         /// </summary>
-        private static float punchamount(float startt)
+        private static float punchamount(float start)
         {
-            float num = Time.unscaledTime - startt - 0.1f;
-            if (num < 0f || num > 0.28f)
+            float elapsed = Time.unscaledTime - start - 0.1f;
+            if (elapsed < 0f || elapsed > 0.28f)
             {
                 return 0f;
             }
-            if (!(num < 0.08f))
+            if (!(elapsed < 0.08f))
             {
-                return 1f - (num - 0.08f) / 0.2f;
+                return 1f - (elapsed - 0.08f) / 0.2f;
             }
-            return num / 0.08f;
+            return elapsed / 0.08f;
         }
 
         /// <summary>
@@ -489,10 +488,10 @@ namespace SuperFlat
         {
             if (!(UnityXRManager.CurrentInputSubsystem != null) && mouselocked && Application.isFocused)
             {
-                Mouse current = Mouse.current;
-                if (!(current == null))
+                Mouse mouse = Mouse.current;
+                if (!(mouse == null))
                 {
-                    float y = current.scroll.ReadValue().y;
+                    float y = mouse.scroll.ReadValue().y;
                     if (y != 0f)
                     {
                         handdist = Mathf.Clamp(handdist + Mathf.Sign(y) * handstep.Value, handmin.Value, handmax.Value);
@@ -555,8 +554,8 @@ namespace SuperFlat
         {
             for (int i = 0; i < 2; i++)
             {
-                float num = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
-                if ((num < 0f || num >= throwtotal) && down((i == 0) ? gripleftkey : griprightkey))
+                float elapsed = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
+                if ((elapsed < 0f || elapsed >= throwtotal) && down((i == 0) ? gripleftkey : griprightkey))
                 {
                     griphold[i] = !griphold[i];
                     if (griphold[i])
@@ -580,15 +579,15 @@ namespace SuperFlat
         {
             for (int i = 0; i < 2; i++)
             {
-                float num = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
-                bool flag = num >= 0f && num < throwtotal;
-                bool flag2 = flag && num < throwreleaseat;
-                if (throwheld[i] && !flag2 && flag)
+                float elapsed = Time.unscaledTime - ((i == 0) ? throwleftat : throwrightat);
+                bool throwing = elapsed >= 0f && elapsed < throwtotal;
+                bool holding = throwing && elapsed < throwreleaseat;
+                if (throwheld[i] && !holding && throwing)
                 {
                     throwupframe[i] = Time.frameCount;
                     griphold[i] = false;
                 }
-                throwheld[i] = flag2;
+                throwheld[i] = holding;
             }
         }
 
@@ -596,24 +595,24 @@ namespace SuperFlat
         /// Hand path relative to the head during a throw. It pulls up and back until 0.12 s, swings
         /// forward to (0, 0.1, 0.55) by 0.3 s, then returns to rest at 0.5 s.
         /// </summary>
-        private static Vector3 throwoffset(float startt)
+        private static Vector3 throwoffset(float start)
         {
-            float num = Time.unscaledTime - startt;
-            if (num < 0f || num >= throwtotal)
+            float elapsed = Time.unscaledTime - start;
+            if (elapsed < 0f || elapsed >= throwtotal)
             {
                 return Vector3.zero;
             }
-            Vector3 b = new Vector3(0f, 0.25f, -0.25f);
-            Vector3 b2 = new Vector3(0f, 0.1f, 0.55f);
-            if (num < throwwindup)
+            Vector3 windup = new Vector3(0f, 0.25f, -0.25f);
+            Vector3 swing = new Vector3(0f, 0.1f, 0.55f);
+            if (elapsed < throwwindup)
             {
-                return Vector3.Lerp(Vector3.zero, b, num / throwwindup);
+                return Vector3.Lerp(Vector3.zero, windup, elapsed / throwwindup);
             }
-            if (num < 0.3f)
+            if (elapsed < 0.3f)
             {
-                return Vector3.Lerp(b, b2, (num - throwwindup) / (0.3f - throwwindup));
+                return Vector3.Lerp(windup, swing, (elapsed - throwwindup) / (0.3f - throwwindup));
             }
-            return Vector3.Lerp(b2, Vector3.zero, (num - 0.3f) / (throwtotal - 0.3f));
+            return Vector3.Lerp(swing, Vector3.zero, (elapsed - 0.3f) / (throwtotal - 0.3f));
         }
 
         /// <summary>
@@ -621,10 +620,10 @@ namespace SuperFlat
         /// release, so the game sees motion when the object is let go. The direction is the look
         /// direction tilted upward by 0.35 before normalising.
         /// </summary>
-        private static Vector3 throwvelocity(float startt)
+        private static Vector3 throwvelocity(float start)
         {
-            float num = Time.unscaledTime - startt;
-            if (num < throwwindup || num > throwvelend)
+            float elapsed = Time.unscaledTime - start;
+            if (elapsed < throwwindup || elapsed > throwvelend)
             {
                 return Vector3.zero;
             }
@@ -635,33 +634,33 @@ namespace SuperFlat
         /// Grip state as the game sees it. A throw overrides the toggle: the hand is held until
         /// release, then the release is reported for up to one frame after the release frame.
         /// </summary>
-        private static bool gripstate(int ii, int modee)
+        private static bool gripstate(int hand, int mode)
         {
-            float num = Time.unscaledTime - ((ii == 0) ? throwleftat : throwrightat);
-            bool flag = num >= 0f && num < throwtotal;
-            if (modee == 2 && Time.frameCount - throwupframe[ii] <= 1)
+            float elapsed = Time.unscaledTime - ((hand == 0) ? throwleftat : throwrightat);
+            bool throwing = elapsed >= 0f && elapsed < throwtotal;
+            if (mode == 2 && Time.frameCount - throwupframe[hand] <= 1)
             {
                 return true;
             }
-            if (flag)
+            if (throwing)
             {
-                return modee == 0 && num < throwreleaseat;
+                return mode == 0 && elapsed < throwreleaseat;
             }
-            return modee switch
+            return mode switch
             {
-                0 => griphold[ii],
-                1 => Time.frameCount - griponframe[ii] <= 1,
-                _ => Time.frameCount - gripoffframe[ii] <= 1,
+                0 => griphold[hand],
+                1 => Time.frameCount - griponframe[hand] <= 1,
+                _ => Time.frameCount - gripoffframe[hand] <= 1,
             };
         }
 
-        private static Collider findcollider(string namee, Vector3 centerr)
+        private static Collider findcollider(string name, Vector3 center)
         {
             // Searches every layer, triggers included, within 6 m, and returns the first collider
             // with that exact object name.
-            foreach (Collider collider in UnityEngine.Physics.OverlapSphere(centerr, 6f, -1, QueryTriggerInteraction.Collide))
+            foreach (Collider collider in UnityEngine.Physics.OverlapSphere(center, 6f, -1, QueryTriggerInteraction.Collide))
             {
-                if (collider.gameObject.name == namee)
+                if (collider.gameObject.name == name)
                 {
                     return collider;
                 }
@@ -693,29 +692,29 @@ namespace SuperFlat
             {
                 return;
             }
-            CameraRig instance = MonoBehaviourSingleton<CameraRig>.Instance;
-            if (instance == null)
+            CameraRig rig = MonoBehaviourSingleton<CameraRig>.Instance;
+            if (rig == null)
             {
                 return;
             }
-            Transform transform = ((instance.UnityXRHmdTransform != null) ? instance.UnityXRHmdTransform : instance.transform);
-            Collider collider = findcollider("VRHeadset", transform.position);
+            Transform head = ((rig.UnityXRHmdTransform != null) ? rig.UnityXRHmdTransform : rig.transform);
+            Collider collider = findcollider("VRHeadset", head.position);
             if (collider == null)
             {
                 return;
             }
-            VRHeadset componentt = collider.GetComponent<VRHeadset>();
-            if (componentt != null && componentt.HasBeenPutOn)
+            VRHeadset headset = collider.GetComponent<VRHeadset>();
+            if (headset != null && headset.HasBeenPutOn)
             {
                 putonuntil = 0f;
                 MelonLogger.Msg("put_on_headset: headset is on");
                 return;
             }
             Rigidbody attachedRigidbody = collider.attachedRigidbody;
-            Transform transform2 = ((attachedRigidbody != null) ? attachedRigidbody.transform : collider.transform);
+            Transform body = ((attachedRigidbody != null) ? attachedRigidbody.transform : collider.transform);
             // Moves the body, not the collider, so that the collider bounds centre lands on the
             // head position.
-            transform2.position += transform.position - collider.bounds.center;
+            body.position += head.position - collider.bounds.center;
             // Velocity is cleared only on a non-kinematic body, so gravity does not pull it away
             // between frames.
             if (attachedRigidbody != null && !attachedRigidbody.isKinematic)
@@ -738,36 +737,36 @@ namespace SuperFlat
             {
                 return;
             }
-            CameraRig instance = MonoBehaviourSingleton<CameraRig>.Instance;
-            if (instance == null)
+            CameraRig rig = MonoBehaviourSingleton<CameraRig>.Instance;
+            if (rig == null)
             {
                 return;
             }
-            Vector3 vector = ((instance.UnityXRHmdTransform != null) ? instance.UnityXRHmdTransform.position : instance.transform.position + Vector3.up * headheight);
-            Quaternion quaternion = Quaternion.Euler(0f, instance.transform.eulerAngles.y, 0f) * Quaternion.Euler(pitch, 0f, 0f);
-            lastheadrot = quaternion;
-            if (instance.UnityXRHmdTransform != null)
+            Vector3 headpos = ((rig.UnityXRHmdTransform != null) ? rig.UnityXRHmdTransform.position : rig.transform.position + Vector3.up * headheight);
+            Quaternion headrot = Quaternion.Euler(0f, rig.transform.eulerAngles.y, 0f) * Quaternion.Euler(pitch, 0f, 0f);
+            lastheadrot = headrot;
+            if (rig.UnityXRHmdTransform != null)
             {
-                instance.UnityXRHmdTransform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+                rig.UnityXRHmdTransform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             }
             // Side and drop offsets shrink as the hands come closer. At the starting distance the
             // hands sit 0.2 m to each side and 0.25 m low. At the closest setting both offsets are
             // 0, so the hands meet in front of the eyes.
-            float num = Mathf.Clamp01(Mathf.InverseLerp(handmin.Value, handstart.Value, handdist));
-            float num2 = 0.2f * num;
-            float num3 = -0.25f * num;
+            float spread = Mathf.Clamp01(Mathf.InverseLerp(handmin.Value, handstart.Value, handdist));
+            float side = 0.2f * spread;
+            float drop = -0.25f * spread;
             // A punch adds up to 1 m forward. The throw offset is added in head space, so it
             // follows the look direction.
-            Vector3 vector2 = vector + quaternion * (new Vector3(num2, num3, handdist + 1f * punchamount(punchrightat)) + throwoffset(throwrightat));
-            Vector3 vector3 = vector + quaternion * (new Vector3(0f - num2, num3, handdist + 1f * punchamount(punchleftat)) + throwoffset(throwleftat));
-            place(instance.UnityXRRightControllerTransform, vector2, quaternion);
-            place(instance.UnityXRLeftControllerTransform, vector3, quaternion);
+            Vector3 rightpos = headpos + headrot * (new Vector3(side, drop, handdist + 1f * punchamount(punchrightat)) + throwoffset(throwrightat));
+            Vector3 leftpos = headpos + headrot * (new Vector3(0f - side, drop, handdist + 1f * punchamount(punchleftat)) + throwoffset(throwleftat));
+            place(rig.UnityXRRightControllerTransform, rightpos, headrot);
+            place(rig.UnityXRLeftControllerTransform, leftpos, headrot);
             for (int i = 0; i < VRHandController.all.Count; i++)
             {
-                VRHandController vRHandController = VRHandController.all[i];
-                if (vRHandController != null && vRHandController.CurrentController != null)
+                VRHandController hand = VRHandController.all[i];
+                if (hand != null && hand.CurrentController != null)
                 {
-                    vRHandController.CurrentController.isTracked = true;
+                    hand.CurrentController.isTracked = true;
                 }
             }
         }
@@ -778,113 +777,113 @@ namespace SuperFlat
         /// m/s on the way back. This matches punchamount: 12.5 × 0.08 = 1 m out and 5 × 0.2 = 1 m
         /// back.
         /// </summary>
-        public static Vector3 fakevelocity(VRInputManager.Controller controller, bool localll)
+        public static Vector3 fakevelocity(VRInputManager.Controller controller, bool local)
         {
             if (UnityXRManager.CurrentInputSubsystem != null)
             {
                 return Vector3.zero;
             }
-            bool flag = controller == VRInputManager.Controller.Right || controller == VRInputManager.Controller.Both;
-            bool flag2 = controller == VRInputManager.Controller.Left || controller == VRInputManager.Controller.Both;
-            Vector3 vector = Vector3.zero;
-            if (flag)
+            bool right = controller == VRInputManager.Controller.Right || controller == VRInputManager.Controller.Both;
+            bool left = controller == VRInputManager.Controller.Left || controller == VRInputManager.Controller.Both;
+            Vector3 velocity = Vector3.zero;
+            if (right)
             {
-                vector = throwvelocity(throwrightat);
+                velocity = throwvelocity(throwrightat);
             }
             // A bitwise & on bools evaluates both sides, with the same result as &&.
-            if (vector == Vector3.zero & flag2)
+            if (velocity == Vector3.zero & left)
             {
-                vector = throwvelocity(throwleftat);
+                velocity = throwvelocity(throwleftat);
             }
-            if (vector == Vector3.zero)
+            if (velocity == Vector3.zero)
             {
                 // The -10 start puts the punch window far in the past, so a hand with no recent
                 // punch returns zero.
-                float num = -10f;
-                if (flag && Time.unscaledTime - punchrightat < 0.38f)
+                float punchstart = -10f;
+                if (right && Time.unscaledTime - punchrightat < 0.38f)
                 {
-                    num = punchrightat;
+                    punchstart = punchrightat;
                 }
-                else if (flag2 && Time.unscaledTime - punchleftat < 0.38f)
+                else if (left && Time.unscaledTime - punchleftat < 0.38f)
                 {
-                    num = punchleftat;
+                    punchstart = punchleftat;
                 }
-                float num2 = Time.unscaledTime - num - 0.1f;
-                if (num2 < 0f || num2 > 0.28f)
+                float elapsed = Time.unscaledTime - punchstart - 0.1f;
+                if (elapsed < 0f || elapsed > 0.28f)
                 {
                     return Vector3.zero;
                 }
-                vector = lastheadrot * Vector3.forward * ((num2 < 0.08f) ? 12.5f : (-5f));
+                velocity = lastheadrot * Vector3.forward * ((elapsed < 0.08f) ? 12.5f : (-5f));
             }
             // Converts the velocity into rig space for callers that want local values.
-            if (localll)
+            if (local)
             {
-                CameraRig instance = MonoBehaviourSingleton<CameraRig>.Instance;
-                if (instance != null)
+                CameraRig rig = MonoBehaviourSingleton<CameraRig>.Instance;
+                if (rig != null)
                 {
-                    vector = instance.transform.InverseTransformDirection(vector);
+                    velocity = rig.transform.InverseTransformDirection(velocity);
                 }
             }
-            return vector;
+            return velocity;
         }
 
         /// <summary>
         /// Answers the game's press query from the keyboard and mouse. It returns false until both
         /// devices exist and the hands are prepared.
         /// </summary>
-        public static bool fakepress(VRInputManager.Controller controller, VRInputManager.Axis axis, int modee)
+        public static bool fakepress(VRInputManager.Controller controller, VRInputManager.Axis axis, int mode)
         {
             if (Mouse.current == null || Keyboard.current == null)
             {
                 return false;
             }
-            VRInputManager instance = VRInputManager.Instance;
-            if (instance == null || !instance.HandsPrepared || VRHandController.all.Count == 0)
+            VRInputManager input = VRInputManager.Instance;
+            if (input == null || !input.HandsPrepared || VRHandController.all.Count == 0)
             {
                 return false;
             }
-            bool flag = controller == VRInputManager.Controller.Right || controller == VRInputManager.Controller.Both;
-            bool flag2 = controller == VRInputManager.Controller.Left || controller == VRInputManager.Controller.Both;
-            bool flag3 = false;
+            bool right = controller == VRInputManager.Controller.Right || controller == VRInputManager.Controller.Both;
+            bool left = controller == VRInputManager.Controller.Left || controller == VRInputManager.Controller.Both;
+            bool pressed = false;
             if (axis == VRInputManager.Axis.Trigger)
             {
                 // With a shared trigger key, the right trigger fires unless only the left hand
                 // holds something, and the left fires only while the left hand holds something.
-                bool num = righttriggerkey.Value == lefttriggerkey.Value;
-                if (flag && (!num || griphold[1] || !griphold[0]))
+                bool sharedkey = righttriggerkey.Value == lefttriggerkey.Value;
+                if (right && (!sharedkey || griphold[1] || !griphold[0]))
                 {
-                    flag3 |= bindstate(righttriggerkey, modee);
+                    pressed |= bindstate(righttriggerkey, mode);
                 }
-                if (flag2 && (!num || griphold[0]))
+                if (left && (!sharedkey || griphold[0]))
                 {
-                    flag3 |= bindstate(lefttriggerkey, modee);
+                    pressed |= bindstate(lefttriggerkey, mode);
                 }
             }
             if (axis == VRInputManager.Axis.Grip)
             {
-                if (flag)
+                if (right)
                 {
-                    flag3 |= gripstate(1, modee);
+                    pressed |= gripstate(1, mode);
                 }
-                if (flag2)
+                if (left)
                 {
-                    flag3 |= gripstate(0, modee);
+                    pressed |= gripstate(0, mode);
                 }
             }
             // Grip reads as held for 0.6 s after a punch, which covers the full 0.38 s punch
             // motion.
-            if (axis == VRInputManager.Axis.Grip && modee == 0)
+            if (axis == VRInputManager.Axis.Grip && mode == 0)
             {
-                if (flag && Time.unscaledTime - punchrightat < 0.6f)
+                if (right && Time.unscaledTime - punchrightat < 0.6f)
                 {
-                    flag3 = true;
+                    pressed = true;
                 }
-                if (flag2 && Time.unscaledTime - punchleftat < 0.6f)
+                if (left && Time.unscaledTime - punchleftat < 0.6f)
                 {
-                    flag3 = true;
+                    pressed = true;
                 }
             }
-            return flag3;
+            return pressed;
         }
 
         /// <summary>
@@ -901,10 +900,10 @@ namespace SuperFlat
                     return;
                 }
                 CameraRig._devMoveEnabled = true;
-                UnityXRManager instance = UnityXRManager.Instance;
-                if (instance != null && instance.m_HMDMountedStateChanged != null)
+                UnityXRManager xr = UnityXRManager.Instance;
+                if (xr != null && xr.m_HMDMountedStateChanged != null)
                 {
-                    instance.m_HMDMountedStateChanged.Invoke(true);
+                    xr.m_HMDMountedStateChanged.Invoke(true);
                 }
             }
         }
@@ -919,13 +918,13 @@ namespace SuperFlat
             {
                 return;
             }
-            CameraRig instance = MonoBehaviourSingleton<CameraRig>.Instance;
-            if (instance == null)
+            CameraRig rig = MonoBehaviourSingleton<CameraRig>.Instance;
+            if (rig == null)
             {
                 return;
             }
-            Transform transform = instance.transform;
-            Mouse current = Mouse.current;
+            Transform transform = rig.transform;
+            Mouse mouse = Mouse.current;
             // Yaw starts from the rig's current heading the first time, so the view does not snap
             // to zero.
             if (!gotyaw)
@@ -933,40 +932,40 @@ namespace SuperFlat
                 gotyaw = true;
                 yaw = transform.eulerAngles.y;
             }
-            if (current != null && mouselocked && relockframes == 0 && Application.isFocused)
+            if (mouse != null && mouselocked && relockframes == 0 && Application.isFocused)
             {
-                Vector2 vector = current.delta.ReadValue();
-                yaw += vector.x * looksensitivity.Value;
-                pitch = Mathf.Clamp(pitch - vector.y * looksensitivity.Value, -89f, 89f);
+                Vector2 delta = mouse.delta.ReadValue();
+                yaw += delta.x * looksensitivity.Value;
+                pitch = Mathf.Clamp(pitch - delta.y * looksensitivity.Value, -89f, 89f);
                 transform.rotation = Quaternion.Euler(0f, yaw, 0f);
             }
-            if (instance.Head != null)
+            if (rig.Head != null)
             {
-                instance.Head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+                rig.Head.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             }
-            Vector3 zero = Vector3.zero;
+            Vector3 move = Vector3.zero;
             if (held(forwardkey))
             {
-                zero += transform.forward;
+                move += transform.forward;
             }
             if (held(backkey))
             {
-                zero -= transform.forward;
+                move -= transform.forward;
             }
             if (held(rightkey))
             {
-                zero += transform.right;
+                move += transform.right;
             }
             if (held(leftkey))
             {
-                zero -= transform.right;
+                move -= transform.right;
             }
             // Movement is flattened and normalised, so diagonals are not faster and looking is not
             // needed to walk level. Unscaled time keeps speed independent of time scale.
-            zero.y = 0f;
-            if (zero != Vector3.zero)
+            move.y = 0f;
+            if (move != Vector3.zero)
             {
-                transform.position += zero.normalized * walkspeed.Value * Time.unscaledDeltaTime;
+                transform.position += move.normalized * walkspeed.Value * Time.unscaledDeltaTime;
             }
         }
     }
