@@ -403,7 +403,7 @@ namespace SuperFlat
                 {
                 }
             }
-            if (!(rig.UnityXRHmdTransform == null))
+            if (rig.UnityXRHmdTransform != null)
             {
                 // Height eases at 4 m/s, so moving from 1.7 to 0.8 takes about 0.23 s instead of
                 // snapping.
@@ -434,7 +434,7 @@ namespace SuperFlat
             {
                 return 0f;
             }
-            if (!(elapsed < 0.08f))
+            if (elapsed >= 0.08f)
             {
                 return 1f - (elapsed - 0.08f) / 0.2f;
             }
@@ -486,10 +486,10 @@ namespace SuperFlat
         /// </summary>
         private static void scrollhands()
         {
-            if (!(UnityXRManager.CurrentInputSubsystem != null) && mouselocked && Application.isFocused)
+            if (UnityXRManager.CurrentInputSubsystem == null && mouselocked && Application.isFocused)
             {
                 Mouse mouse = Mouse.current;
-                if (!(mouse == null))
+                if (mouse != null)
                 {
                     float y = mouse.scroll.ReadValue().y;
                     if (y != 0f)
@@ -758,7 +758,7 @@ namespace SuperFlat
             // A punch adds up to 1 m forward. The throw offset is added in head space, so it
             // follows the look direction.
             Vector3 rightpos = headpos + headrot * (new Vector3(side, drop, handdist + 1f * punchamount(punchrightat)) + throwoffset(throwrightat));
-            Vector3 leftpos = headpos + headrot * (new Vector3(0f - side, drop, handdist + 1f * punchamount(punchleftat)) + throwoffset(throwleftat));
+            Vector3 leftpos = headpos + headrot * (new Vector3(-side, drop, handdist + 1f * punchamount(punchleftat)) + throwoffset(throwleftat));
             place(rig.UnityXRRightControllerTransform, rightpos, headrot);
             place(rig.UnityXRLeftControllerTransform, leftpos, headrot);
             for (int i = 0; i < VRHandController.all.Count; i++)
@@ -790,8 +790,7 @@ namespace SuperFlat
             {
                 velocity = throwvelocity(throwrightat);
             }
-            // A bitwise & on bools evaluates both sides, with the same result as &&.
-            if (velocity == Vector3.zero & left)
+            if (velocity == Vector3.zero && left)
             {
                 velocity = throwvelocity(throwleftat);
             }
@@ -813,7 +812,7 @@ namespace SuperFlat
                 {
                     return Vector3.zero;
                 }
-                velocity = lastheadrot * Vector3.forward * ((elapsed < 0.08f) ? 12.5f : (-5f));
+                velocity = lastheadrot * Vector3.forward * ((elapsed < 0.08f) ? 12.5f : -5f);
             }
             // Converts the velocity into rig space for callers that want local values.
             if (local)
@@ -892,7 +891,7 @@ namespace SuperFlat
         /// </summary>
         private static void fakeheadset()
         {
-            if (!(Time.unscaledTime < nextfakeheadsetat))
+            if (Time.unscaledTime >= nextfakeheadsetat)
             {
                 nextfakeheadsetat = Time.unscaledTime + 1f;
                 if (UnityXRManager.CurrentInputSubsystem != null)
